@@ -34,19 +34,19 @@ public sealed class MonitoringIngestClient : IMonitoringIngestClient
 
     public MonitoringIngestClient(IDravonixTransport transport, TelemetryBatchDispatcher dispatcher, int maxBatchSize)
     {
-        _transport = transport ?? throw new System.ArgumentNullException(nameof(transport));
-        _dispatcher = dispatcher ?? throw new System.ArgumentNullException(nameof(dispatcher));
+        _transport = transport ?? throw new ArgumentNullException(nameof(transport));
+        _dispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
         // Zero or negative would give no usable chunk size; the registration clamps configured
         // values to at least 1.
         if (maxBatchSize <= 0)
-            throw new System.ArgumentOutOfRangeException(nameof(maxBatchSize), "Batch size must be positive.");
+            throw new ArgumentOutOfRangeException(nameof(maxBatchSize), "Batch size must be positive.");
         _maxBatchSize = maxBatchSize;
     }
 
     public async Task<TelemetryIngestResult> IngestTracesAsync(
         IReadOnlyList<TraceEntry> records, CancellationToken cancellationToken = default)
     {
-        System.ArgumentNullException.ThrowIfNull(records);
+        ArgumentNullException.ThrowIfNull(records);
         // The whole batch is validated first, so one bad record rejects all of them and nothing is
         // dispatched.
         ValidateTraceBatch(records);
@@ -61,7 +61,7 @@ public sealed class MonitoringIngestClient : IMonitoringIngestClient
     public async Task<EventPublishBatchResult> PublishEventsAsync(
         IReadOnlyList<TelemetryEvent> events, CancellationToken cancellationToken = default)
     {
-        System.ArgumentNullException.ThrowIfNull(events);
+        ArgumentNullException.ThrowIfNull(events);
         // Only events reject an empty list here; an empty trace list reaches the dispatcher
         // unchecked.
         if (events.Count == 0)
