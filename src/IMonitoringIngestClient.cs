@@ -53,7 +53,7 @@ public sealed class MonitoringIngestClient : IMonitoringIngestClient
         // The dispatcher splits the list into chunks of at most _maxBatchSize records per request.
         return await _dispatcher.DispatchAsync(
             TracesPath,
-            records.Cast<object>().ToList(),
+            records,
             _maxBatchSize,
             cancellationToken).ConfigureAwait(false);
     }
